@@ -1,0 +1,10 @@
+namespace ZalviTor.Data.Enums
+{
+    public enum TaskBarLocation
+    {
+        Top,
+        Bottom,
+        Left,
+        Right
+    }
+}

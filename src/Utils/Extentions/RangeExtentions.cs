@@ -1,0 +1,12 @@
+using System;
+
+namespace ZalviTor.Utils.Extentions
+{
+    public static class RangeExtentions
+    {
+        public static bool Between<T>(this T actual, T lower, T upper) where T : IComparable<T>
+        {
+            return actual.CompareTo(lower) >= 0 && actual.CompareTo(upper) <= 0;
+        }
+    }
+}

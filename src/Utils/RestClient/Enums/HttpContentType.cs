@@ -1,0 +1,9 @@
+namespace ZalviTor.Utils.RestClient.Enums
+{
+    public enum HttpContentType
+    {
+        Standard,
+        Json,
+        XML
+    }
+}

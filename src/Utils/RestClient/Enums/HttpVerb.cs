@@ -1,0 +1,10 @@
+namespace ZalviTor.Utils.RestClient.Enums
+{
+    public enum HttpVerb
+    {
+        GET,
+        POST,
+        PUT,
+        DELETE
+    }
+}
