@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Threading;
 using System.Windows;
 using ZalviTor.Utils;
@@ -41,7 +40,7 @@ namespace ZalviTor.Services
                 {
                     view = new EvbenexOfferView(pushToken, pushNotification);
                 }
-                catch (InvalidDataException)
+                catch (Exception)
                 {
                     offerTimer?.Change(OfferTimerInterval, Timeout.Infinite);
                     return;

@@ -63,32 +63,52 @@ namespace ZalviTor.View
         
         private BitmapImage GetBackgroundImage()
         {
-            var bitmapImage = new BitmapImage(new Uri(DownloadImage(), UriKind.Absolute));
-            VerifyBitmapSize(bitmapImage);
-            return bitmapImage;
+            var imageFile = DownloadImage();
+            try
+            {
+                var bitmapImage = new BitmapImage();
+                bitmapImage.BeginInit();
+                bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
+                bitmapImage.UriSource = new Uri(imageFile, UriKind.Absolute);
+                bitmapImage.EndInit();
+                VerifyBitmapSize(bitmapImage);
+                return bitmapImage;
+            }
+            finally
+            {
+                File.Delete(imageFile);
+            }
         }
 
         private string DownloadImage()
         {
             var imgUri = GetImgUri();
             var tempFile = Path.GetTempFileName();
-            using (var webClient = new WebClient())
-            using (var imageStream = webClient.OpenRead(imgUri))
-            using (var fileStream = File.Create(tempFile))
+            try
             {
-                VeryfyImgByteSize(webClient);
-                var buffer = new byte[81920];
-                long totalBytes = 0;
-                int read;
-                while ((read = imageStream.Read(buffer, 0, buffer.Length)) > 0)
+                using (var webClient = new WebClient())
+                using (var imageStream = webClient.OpenRead(imgUri))
+                using (var fileStream = File.Create(tempFile))
                 {
-                    totalBytes += read;
-                    if (totalBytes > MaxImgBytes)
+                    VeryfyImgByteSize(webClient);
+                    var buffer = new byte[81920];
+                    long totalBytes = 0;
+                    int read;
+                    while ((read = imageStream.Read(buffer, 0, buffer.Length)) > 0)
                     {
-                        throw new InvalidDataException("Image is too large.");
+                        totalBytes += read;
+                        if (totalBytes > MaxImgBytes)
+                        {
+                            throw new InvalidDataException("Image is too large.");
+                        }
+                        fileStream.Write(buffer, 0, read);
                     }
-                    fileStream.Write(buffer, 0, read);
                 }
+            }
+            catch
+            {
+                File.Delete(tempFile);
+                throw;
             }
             return tempFile;
         }
