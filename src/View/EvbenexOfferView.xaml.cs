@@ -146,8 +146,8 @@ namespace ZalviTor.View
             var taskBarSize = Utilities.GetTaskBarSize();
             var taskBarLocation = Utilities.GetTaskBarLocation();
 
-            Left = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width - Width - ViewSideMargin;
-            Top = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Height - Height - ViewSideMargin;
+            Left = SystemParameters.WorkArea.Width - Width - ViewSideMargin;
+            Top = SystemParameters.WorkArea.Height - Height - ViewSideMargin;
             
             if (taskBarLocation == TaskBarLocation.Bottom) Top-= taskBarSize;
             if (taskBarLocation == TaskBarLocation.Left || taskBarLocation == TaskBarLocation.Right) Left -= taskBarSize;
