@@ -90,7 +90,7 @@ namespace ZalviTor.View
                 using (var imageStream = webClient.OpenRead(imgUri))
                 using (var fileStream = File.Create(tempFile))
                 {
-                    VeryfyImgByteSize(webClient);
+                    VerifyImgByteSize(webClient);
                     var buffer = new byte[81920];
                     long totalBytes = 0;
                     int read;
@@ -123,7 +123,7 @@ namespace ZalviTor.View
             throw new InvalidDataException("Unsupported image address.");
         }
         
-        private void VeryfyImgByteSize(WebClient webClient)
+        private void VerifyImgByteSize(WebClient webClient)
         {
             if(!long.TryParse(webClient.ResponseHeaders["Content-Length"], out var imageSize) 
                 || imageSize.Between(MinImgBytes, MaxImgBytes) == false)
