@@ -65,7 +65,7 @@ namespace ZalviTor.Services
         
         private T ExecutePostRequest<T>(string apiMethod, object requestObject)
         {
-            return ExecutePost(apiMethod, requestObject).MakeRequest<T>();
+            return CreatePostClient(apiMethod, requestObject).MakeRequest<T>();
         }
 
         private void ExecutePostRequestAsync(string apiMethod, object requestObject)
@@ -74,7 +74,7 @@ namespace ZalviTor.Services
             {
                 try
                 {
-                    ExecutePost(apiMethod, requestObject).MakeRequest();
+                    CreatePostClient(apiMethod, requestObject).MakeRequest();
                 }
                 catch
                 {
@@ -83,7 +83,7 @@ namespace ZalviTor.Services
             });
         }
 
-        private RestClient ExecutePost(string apiMethod, object requestObject)
+        private RestClient CreatePostClient(string apiMethod, object requestObject)
         {
             var postData = JsonWriter.WriteToString(requestObject);
             return new RestClient(ApiEndpoint + apiMethod, HttpVerb.POST, postData);
