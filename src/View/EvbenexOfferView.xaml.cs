@@ -9,7 +9,7 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using ZalviTor.Services;
 using ZalviTor.Utils;
-using ZalviTor.Utils.Extentions;
+using ZalviTor.Utils.Extensions;
 using ZalviTor.Data;
 using ZalviTor.Data.Enums;
 

@@ -1,8 +1,8 @@
 using System;
 
-namespace ZalviTor.Utils.Extentions
+namespace ZalviTor.Utils.Extensions
 {
-    public static class RangeExtentions
+    public static class RangeExtensions
     {
         public static bool Between<T>(this T actual, T lower, T upper) where T : IComparable<T>
         {
